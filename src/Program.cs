@@ -1,7 +1,7 @@
 /*
  * Swaps the launcher's program file for a downloaded ".new" copy in the updater's own folder and
  * restarts it. Main returns early unless both files exist, kills running launcher processes, polls
- * until the old file opens exclusively, then deletes it, renames the new one and starts the
+ * until the old file opens exclusively, then replaces it with the new one and starts the
  * launcher from that folder.
  */
 using System.Diagnostics;
@@ -23,7 +23,11 @@ namespace IceUpdater
             }
             foreach (Process proc in Process.GetProcessesByName("IceColdLauncher"))
             {
-                proc.Kill();
+                try
+                {
+                    proc.Kill();
+                }
+                catch {}
             }
             int attempts = 0;
             while (true)
@@ -54,9 +58,8 @@ namespace IceUpdater
 
             try
             {
-                // Any error here is swallowed, so the launcher is still started afterwards.
-                File.Delete(curPath + @"\IceColdLauncher.exe");
-                File.Move(curPath + @"\IceColdLauncher.exe.new", curPath + @"\IceColdLauncher.exe");
+                // Any error here is swallowed and keeps the old file, so the launcher is still started.
+                File.Replace(curPath + @"\IceColdLauncher.exe.new", curPath + @"\IceColdLauncher.exe", null);
             }
             catch {}
             ProcessStartInfo startInfo = new ProcessStartInfo();

@@ -36,6 +36,13 @@ new_missing() {
   update_with IceColdLauncher.exe
   [ $(launchers) = 1 ] && kill -0 $old && cmp -s "$out/IceColdLauncher.exe" IceColdLauncher.exe
 }
+# An immutable .new copy fails to move in; the old file stays and its launcher starts again.
+new_locked() {
+  chattr +i IceColdLauncher.exe.new
+  update_with IceColdLauncher.exe
+  chattr -i IceColdLauncher.exe.new
+  [ $(launchers) = 2 ] && cmp -s "$out/IceColdLauncher.exe" IceColdLauncher.exe
+}
 # Linux refuses to open a running program's file for writing; the updater kills no "held" process.
 old_in_use() {
   ln IceColdLauncher.exe held
@@ -44,7 +51,7 @@ old_in_use() {
     cmp -s "$out/IceColdLauncher.exe.new" IceColdLauncher.exe.new
 }
 
-for case in update new_missing old_in_use; do
+for case in update new_missing new_locked old_in_use; do
   dir=$(mktemp -d)
   cp -p "$out"/* "$dir"
   if (cd "$dir" && $case); then passed=$((passed + 1)); else failed=$((failed + 1)); echo "FAILED: $case"; fi
