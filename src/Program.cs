@@ -64,7 +64,7 @@ namespace IceUpdater
             catch {}
             ProcessStartInfo startInfo = new ProcessStartInfo();
             startInfo.WorkingDirectory = curPath;
-            startInfo.FileName = @curPath + @"\IceColdLauncher.exe";
+            startInfo.FileName = curPath + @"\IceColdLauncher.exe";
             try
             {
                 Process.Start(startInfo);
